@@ -252,6 +252,8 @@ namespace GarvaNor
             VDO3Dataset = VDO3SyncDataAccessSP("ws_idverification_empresas", pars, "Empresas");
             VDO3Dataset = VDO3SyncDataAccessSP("ws_idverification_personales", pars, "Personales");
             VDO3Dataset = VDO3SyncDataAccessSP("ws_idverification_sociedades", pars, "Sociedades");
+            string[,] parsConsulta = { { "@pCuit", IDNumber }, { "@Usuario", Username } };
+            VDO3SyncDataAccessSP("ws_idverification_registra_consulta", parsConsulta, "Consultas");
             return VDO3Dataset;
         }
 
@@ -270,13 +272,14 @@ namespace GarvaNor
         [WebMethod]
         public DataSet Reporte_Consultas(string username, string password, DateTime dtDesde, DateTime dtHasta )
         {            
-            return null;
+            string[,] pars = { { "@Usuario", username }, { "@Desde", dtDesde.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) }, { "@Hasta", dtHasta.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) } };
+            return VDO3SyncDataAccessSP("ws_idverification_consultas", pars, "Consultas");
         }
 
         [WebMethod]
         public DataSet Estructura_Societaria(string username, string password, String IDNumber)
         {
-            return null;
+            return IDWebServiceDB(IDNumber, "ws_idverification_estructura_societaria", "Estructura_Societaria");
         }
 
         public DataSet IDVerification_Domicilios(string username, string password, String IDNumber)

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="IDVerificationWS.asmx.cs" Class="GarvaNor.IDWebService" %>

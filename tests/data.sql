@@ -1,0 +1,12 @@
+INSERT INTO personales VALUES ('20123456789', 'Pérez', 'Juan', '1980-05-14');
+INSERT INTO personales VALUES ('27234567891', 'Gómez', 'María', '1985-11-02');
+INSERT INTO domicilios VALUES ('20123456789', 'Av. Rivadavia 1234', 'Buenos Aires', 'CABA');
+INSERT INTO domicilios VALUES ('27234567891', 'San Martín 55', 'Rosario', 'Santa Fe');
+INSERT INTO domicilios VALUES ('30712345678', 'Ruta 8 km 60', 'Pilar', 'Buenos Aires');
+INSERT INTO bancos VALUES ('20123456789', 'Banco Uno', '0011-2233');
+INSERT INTO bancos VALUES ('20123456789', 'Banco Dos', '4455-6677');
+INSERT INTO bancos VALUES ('30712345678', 'Banco Uno', '9988-7766');
+INSERT INTO empresas VALUES ('20123456789', '30712345678', 'Lacteos del Sur SA');
+INSERT INTO empresas VALUES ('27234567891', '30712345678', 'Lacteos del Sur SA');
+INSERT INTO sociedades VALUES ('20123456789', '30712345678', 'Lacteos del Sur SA', 'Presidente');
+INSERT INTO sociedades VALUES ('27234567891', '30712345678', 'Lacteos del Sur SA', 'Directora');
