@@ -181,6 +181,7 @@ namespace GarvaNor
         private bool BMValidateUser(int idTitulo, int OutletId, String OutletUserId, String Password, string SoporteTipo)
         {
             strTTLDiff = System.Configuration.ConfigurationManager.AppSettings["TTLDiff"].ToString();  
+            bool bmValidateUser = false;
             string[,] pars = { { "@idTitulo", idTitulo.ToString() }, { "@Canal", OutletId.ToString() }, { "@Usuario", OutletUserId }, { "@Clave", Password }, { "@Soporte", SoporteTipo } };
 
             // Validate Userdata            
@@ -191,7 +192,7 @@ namespace GarvaNor
                 {
                     foreach (DataRow vtrow in myDataValusTable.Rows)
                     {
-                        ValidData = System.Convert.ToBoolean(vtrow["ValidData"].ToString());
+                        bmValidateUser = ValidData = System.Convert.ToBoolean(vtrow["ValidData"].ToString());
                         pub = vtrow["pub"].ToString();
                         CountryCanal = vtrow["CountryCanal"].ToString();
                         GarvaNor.IDWebService.OutletId = System.Convert.ToInt32(vtrow["OutletId"].ToString());
@@ -201,13 +202,14 @@ namespace GarvaNor
                 }
             }
             theData.Dispose();
-            return ValidData;            
+            return bmValidateUser;            
         }
 
         private bool BMLoginUser(int OutletId, String OutletUserId, String Password)
         {
             strTTLDiff = System.Configuration.ConfigurationManager.AppSettings["TTLDiff"].ToString();  
             bool bmLoginUser = false;
+            int iUserID = 0;
             
             string[,] pars = { { "@Canal", OutletId.ToString() }, { "@Usuario", OutletUserId }, { "@Clave", Password }};
 
@@ -219,12 +221,12 @@ namespace GarvaNor
                     foreach (DataRow vtrow in myDataValusTable.Rows)
                     {
                         GarvaNor.IDWebService.OutletId = System.Convert.ToInt32(vtrow["OutletId"].ToString());
-                        UserID = System.Convert.ToInt32(vtrow["UserID"].ToString());
+                        UserID = iUserID = System.Convert.ToInt32(vtrow["UserID"].ToString());
                     }
             }
             theData.Dispose();
 
-            if (UserID > 0)
+            if (iUserID > 0)
                 bmLoginUser = true;
             else
                 bmLoginUser = false;
@@ -339,9 +341,15 @@ namespace GarvaNor
             command.Connection = conn;
             command.CommandType = CommandType.Text;
             command.CommandText = strSQL;            
-            int countResult = System.Convert.ToInt32(command.ExecuteScalar());
-
-            conn.Close();
+            int countResult;
+            try
+            {
+                countResult = System.Convert.ToInt32(command.ExecuteScalar());
+            }
+            finally
+            {
+                conn.Close();
+            }
 
             return countResult;
         }
@@ -371,9 +379,14 @@ namespace GarvaNor
             }
 
             DataTable _product = new DataTable();
-            _product.Load(command.ExecuteReader());
-
-            conn.Close();
+            try
+            {
+                _product.Load(command.ExecuteReader());
+            }
+            finally
+            {
+                conn.Close();
+            }
 
             return _product;
         }
@@ -403,9 +416,14 @@ namespace GarvaNor
             }
 
             SqlDataAdapter da = new SqlDataAdapter(command);
-            da.Fill(VDO3Dataset, daTableName);
-
-            conn.Close();
+            try
+            {
+                da.Fill(VDO3Dataset, daTableName);
+            }
+            finally
+            {
+                conn.Close();
+            }
 
             return VDO3Dataset;
         }
@@ -435,9 +453,8 @@ namespace GarvaNor
                 command.Parameters.Add(new SqlParameter(strParams[i, 0], strParams[i, 1]));
             }
             
-            SqlDataReader theData = command.ExecuteReader();
+            SqlDataReader theData = command.ExecuteReader(CommandBehavior.CloseConnection);
                         
-            conn.Close();
             return theData;            
 
         }
@@ -452,7 +469,7 @@ namespace GarvaNor
 
         public void VDO3XML2File(string LogFilePath, string Texto, bool doOverWrite)
         {
-            StreamWriter log = new StreamWriter(new FileStream(LogFilePath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite));
+            StreamWriter log = new StreamWriter(new FileStream(LogFilePath, doOverWrite ? FileMode.Create : FileMode.Append, FileAccess.Write, FileShare.ReadWrite));
             log.WriteLine(Texto);
             log.Flush();
             log.Close();
@@ -484,9 +501,14 @@ namespace GarvaNor
             }
 
             SqlDataAdapter da = new SqlDataAdapter(command);
-            da.Fill(theDataset, daTableName);
-
-            conn.Close();
+            try
+            {
+                da.Fill(theDataset, daTableName);
+            }
+            finally
+            {
+                conn.Close();
+            }
             return theDataset;
 
         }
