@@ -236,14 +236,8 @@ namespace GarvaNor
 
         private DataSet IDWebServiceDB(String IDNumber, String spName, String TableName)
         {
-            int ibcon = 1;
-            DataSet Dataset = null;
-            if (ibcon != 0)
-            {
-                string[,] pars = { { "@pCuit", IDNumber } };
-                Dataset = VDO3SyncDataAccessSP(spName, pars, TableName);
-            }
-            return Dataset;
+            string[,] pars = { { "@pCuit", IDNumber } };
+            return VDO3SyncDataAccessSP(spName, pars, TableName);
         }
 
         private DataSet IDWebServiceDBRequest(String IDNumber, string Username, string Password)
