@@ -257,9 +257,7 @@ namespace GarvaNor
 
         public string IDVerification_XMLRequest(string username, string password, String IDNumber)
         {
-            string XML_File = null;
-
-            XML_File = IDWebServiceDB(IDNumber, "pp", "tt").GetXml();
+            string XML_File = IDWebServiceDB(IDNumber, "pp", "tt").GetXml();
             
             XML_File = "<?xml version='1.0' encoding='ISO-8859-1'?>" + XML_File;
             return XML_File;
