@@ -370,17 +370,17 @@ namespace GarvaNor
                 command.Parameters.Add(new SqlParameter(strParams[i, 0], strParams[i, 1]));
             }
 
-            DataTable _product = new DataTable();
+            DataTable theTable = new DataTable();
             try
             {
-                _product.Load(command.ExecuteReader());
+                theTable.Load(command.ExecuteReader());
             }
             finally
             {
                 conn.Close();
             }
 
-            return _product;
+            return theTable;
         }
         private DataSet VDO3SyncDataAccessSP(string strStoreName, string[,] strParams, string daTableName)
         {
